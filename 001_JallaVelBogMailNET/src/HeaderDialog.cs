@@ -555,8 +555,8 @@ namespace JallaVel.BogMail_NET
 					con = new POP3Connection(sock, accounts[acct].AccountName);
 					con.VerifyConnection();
 
-					CommandResult res = con.SendLogin(accounts[acct].UserName, accounts[acct].Password);
-					if (res != CommandResult.Okay)
+					POP3Connection.ResultType res = con.SendLogin(accounts[acct].UserName, accounts[acct].Password);
+					if (res != POP3Connection.ResultType.Success)
 					{
 						MessageBox.Show(String.Format("Login Failure on account {0}", accounts[acct].AccountName), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						// This skips the rest of the account; the finally block still closes the
@@ -814,8 +814,8 @@ namespace JallaVel.BogMail_NET
 
 			con.VerifyConnection();
 
-			CommandResult res = con.SendLogin(acct.UserName, acct.Password);
-			if (res != CommandResult.Okay)
+			POP3Connection.ResultType res = con.SendLogin(acct.UserName, acct.Password);
+			if (res != POP3Connection.ResultType.Success)
 			{
 				MessageBox.Show(String.Format("Login Failure on account {0}", acct.AccountName), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return;
@@ -827,7 +827,7 @@ namespace JallaVel.BogMail_NET
 			foreach (int id in ids)
 			{
 				res = con.SendDelete(id);
-				if (res != CommandResult.Okay)
+				if (res != POP3Connection.ResultType.Success)
 					break;
 				count++;
 				SetHeaderProgress(count, ids.Count, accountName, "Deleted");

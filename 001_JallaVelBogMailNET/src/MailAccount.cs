@@ -91,6 +91,9 @@ namespace JallaVel.BogMail_NET
 			if (key == null)
 				throw new ArgumentException("Invalid key", "GetKeyName()");
 
+			// Mono's registry gives key names back in lower case only, so the name as written is
+			// kept beside the settings: the password's key comes from it.
+			accountName = (string)key.GetValue("AccountName", accountName);
 			serverName = (string)key.GetValue("Server");
 			userName = (string)key.GetValue("Username");
 			portNum = Convert.ToUInt32(key.GetValue("PortNumber"));
@@ -211,6 +214,7 @@ namespace JallaVel.BogMail_NET
 		public void Write()
 		{
 			RegistryKey key = Registry.CurrentUser.CreateSubKey(GetKeyName());
+			key.SetValue("AccountName", accountName);
 			key.SetValue("Server", serverName);
 			key.SetValue("Username", userName);
 			key.SetValue("Password", EncryptPassword());

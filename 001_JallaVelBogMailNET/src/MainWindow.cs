@@ -8,8 +8,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.IO;
 
-using JallaVel.POP3;
-
 namespace JallaVel.BogMail_NET {
 	/// <summary>
 	/// Summary description for MainWindow.
@@ -57,6 +55,7 @@ namespace JallaVel.BogMail_NET {
 
 		private const int WM_SYSCOMMAND  = 0x112;
 		private const int SC_CLOSE       = 0xf060;	// press close
+		private const int WM_CLOSE       = 0x10;
 		private bool isVisible = false;
 
 		private static System.Threading.Mutex singleInstance;
@@ -521,8 +520,8 @@ namespace JallaVel.BogMail_NET {
 
 		protected override void WndProc( ref Message m ) {
 			// The close button only hides the window, so the process keeps polling from the tray;
-			// leaving goes through OnExit instead.
-			if( m.Msg == WM_SYSCOMMAND && ( (int)m.WParam ) == SC_CLOSE ) {
+			// leaving goes through OnExit instead. Mono follows SC_CLOSE with a WM_CLOSE of its own.
+			if( ( m.Msg == WM_SYSCOMMAND && ( (int)m.WParam ) == SC_CLOSE ) || m.Msg == WM_CLOSE ) {
 				this.SetVisible(false);
 			} else {
 				// A second launch broadcasts this registered message instead of starting, so
@@ -616,7 +615,7 @@ namespace JallaVel.BogMail_NET {
 					pc = new POP3Connection(stream, accounts[i].AccountName);
 					pc.VerifyConnection();
 	
-					if(pc.SendLogin(accounts[i].UserName, accounts[i].Password) != POP3Response.OK) {
+					if(pc.SendLogin(accounts[i].UserName, accounts[i].Password) != POP3Connection.ResultType.Success) {
 						BogMailTray.GetInstance().SetErrorState(String.Format("Login Failure on account {0}", accounts[i].AccountName));
 						errorCheck = true;
 						// The finally block still closes the connection when a failed login skips
