@@ -17,7 +17,7 @@ namespace JallaVel.BogMail_NET
 
 		private static string HelpFolder
 		{
-			get { return Path.Combine(Path.GetDirectoryName(typeof(HelpHelper).Assembly.Location), "help"); }
+			get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help"); }
 		}
 
 		public static void LaunchDefault(Control parent)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Diagnostics;
 
@@ -94,7 +95,8 @@ namespace BogMailInstallation
 		private static void KillTool()
 		{
 			// kill all instances of the tool
-			Process[] procMatch = Process.GetProcessesByName("BogMail.NET");
+			ArrayList procMatch = new ArrayList(Process.GetProcessesByName("BogMail.NET"));
+			procMatch.AddRange(GetMonoInstances());
 			foreach (Process p in procMatch)
 			{
 				p.Kill();
@@ -102,6 +104,31 @@ namespace BogMailInstallation
 				// are removed.
 				p.WaitForExit();
 			}
+		}
+
+
+		/// <summary>
+		///  Under Mono the tool runs in a process named after the runtime,
+		///  whose command line names the tool: "mono installdir/BogMail.NET.exe".
+		/// </summary>
+		private static ArrayList GetMonoInstances()
+		{
+			ArrayList instances = new ArrayList();
+			foreach (Process p in Process.GetProcesses())
+			{
+				string cmdline = "/proc/" + p.Id + "/cmdline";
+				if (!File.Exists(cmdline))
+					continue;
+				foreach (string arg in File.ReadAllText(cmdline).Split('\0'))
+				{
+					if (Path.GetFileName(arg) == targetName)
+					{
+						instances.Add(p);
+						break;
+					}
+				}
+			}
+			return instances;
 		}
 
 
