@@ -32,7 +32,19 @@ namespace JallaVel.BogMail_NET
 
 		public static void Launch(Control parent, string topic)
 		{
-			Process.Start(Path.Combine(HelpFolder, topic));
+			OpenInBrowser(Path.Combine(HelpFolder, topic));
+		}
+
+		/// <summary>
+		/// Opens a page or an address in the system's browser. Mono's shell execute does not hand
+		/// a document to xdg-open, so it is called by name there.
+		/// </summary>
+		public static void OpenInBrowser(string target)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+				Process.Start("xdg-open", String.Format("\"{0}\"", target));
+			else
+				Process.Start(target);
 		}
 
 		/// <summary>

@@ -565,7 +565,7 @@ namespace JallaVel.BogMail_NET {
 
 		#region OnClick handlers
 		private void GoToQuaberaZone(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
-			Process.Start("http://www.softzone.example/");
+			HelpHelper.OpenInBrowser("http://www.softzone.example/");
 		}
 		private void OnAccountsItem(object sender, System.EventArgs e) {
 			AccountListDialog accounts = new AccountListDialog();
