@@ -465,7 +465,9 @@ namespace JallaVel.BogMail_NET
 
 		private void OnCloseWindow(object sender, System.EventArgs e)
 		{
-			Dispose();
+			// Closing ends the modal loop; Mono leaves the owner disabled when a modal form is
+			// disposed instead.
+			Close();
 		}
 
 		private void OnHelp(object sender, System.EventArgs e)

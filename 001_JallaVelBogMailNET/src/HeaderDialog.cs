@@ -475,8 +475,9 @@ namespace JallaVel.BogMail_NET
 
 		private void OnCloseWindow(object sender, System.EventArgs e)
 		{
-			// Disposing the form closes the window.
-			this.Dispose();
+			// Closing ends the modal loop; Mono leaves the owner disabled when a modal form is
+			// disposed instead.
+			this.Close();
 		}
 
 		private void ReadHeaders() 
