@@ -67,10 +67,30 @@ namespace BogMail.Tests
 			}
 		}
 
-		[Fact]
-		public void TrayStatesTellTheStateAndTheCount()
+		/// <summary>
+		/// Raises what a click of the tray icon raises under Mono: MouseClick and then Click.
+		/// </summary>
+		private static void ClickIcon(MouseButtons button)
 		{
+			NotifyIcon icon = TestBed.Field<NotifyIcon>(BogMailTray.GetInstance(), "notifyIcon");
+			TestBed.Call(icon, "OnMouseClick", new MouseEventArgs(button, 1, 0, 0, 0));
+			TestBed.Call(icon, "OnClick", EventArgs.Empty);
+		}
+
+		[Fact]
+		public void TrayClicksAndStatesTellTheStateAndTheCount()
+		{
+			TestBed.ResetRegistry();
+			MainWindow window = new MainWindow();
+			// A left click of the icon shows or hides the window; a right click only opens the menu.
 			BogMailTray tray = BogMailTray.GetInstance();
+			ClickIcon(MouseButtons.Left);
+			Assert.True(window.Visible);
+			ClickIcon(MouseButtons.Right);
+			Assert.True(window.Visible);
+			ClickIcon(MouseButtons.Left);
+			Assert.False(window.Visible);
+
 			tray.SetNoMessages();
 			Assert.Equal("No messages", TestBed.TrayText());
 			tray.SetOldMessages(4);

@@ -54,6 +54,8 @@ namespace BogMail.Tests
 				Assert.Contains("From", fields);
 				Assert.Contains("To", fields);
 				Assert.DoesNotContain("Subject", fields);
+				TestBed.Call(dialog, "OnCopyHeaders", null, EventArgs.Empty);
+				Assert.Equal("From: sender@example.org\r\nTo: alice@example.org\r\n", Clipboard.GetText());
 
 				MessageHeaders second = (MessageHeaders)headerList.Items[1].Tag;
 				TestBed.Call(dialog, "DeleteMailItems", "Home", new ArrayList { second.MessageId });
@@ -61,6 +63,26 @@ namespace BogMail.Tests
 				TestBed.Call(dialog, "OnRefreshList", null, EventArgs.Empty);
 				WaitForMessages(dialog, 2);
 				Assert.Equal(new[] { "first", "third" }, headerList.Items.Cast<ListViewItem>().Select(i => i.Text));
+
+				// Preview of one message: its subject in the title, what TOP returned in the text.
+				headerList.Items[1].Selected = true;
+				string title = null, text = null;
+				Timer timer = new Timer { Interval = 100 };
+				timer.Tick += delegate
+				{
+					PreviewWindow preview = Application.OpenForms.OfType<PreviewWindow>().FirstOrDefault();
+					if (preview == null)
+						return;
+					timer.Stop();
+					title = preview.Text;
+					text = TestBed.Field<TextBox>(preview, "previewText").Text;
+					preview.Close();
+				};
+				timer.Start();
+				TestBed.Call(dialog, "OnPreview", null, EventArgs.Empty);
+				Assert.Equal("Preview: third", title);
+				Assert.Contains("Subject: third", text);
+				Assert.Contains("Body of third", text);
 			}
 		}
 

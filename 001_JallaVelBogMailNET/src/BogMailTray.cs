@@ -19,7 +19,7 @@ namespace JallaVel.BogMail_NET
 		private System.Resources.ResourceManager resources;
 
 		/// <summary>
-		/// Raised when the icon is clicked.
+		/// Raised when the icon is clicked with the left button; the right button opens the menu.
 		/// </summary>
 		public event EventHandler Clickers;
 
@@ -27,7 +27,9 @@ namespace JallaVel.BogMail_NET
 		{
 			resources = new System.Resources.ResourceManager(typeof(BogMailTray));
 			notifyIcon = new NotifyIcon();
-			notifyIcon.Click += new EventHandler(OnClick);
+			// Click comes for the right button too, and under Mono without the button in its
+			// EventArgs; MouseClick carries it.
+			notifyIcon.MouseClick += new MouseEventHandler(OnClick);
 		}
 
 		public static BogMailTray GetInstance()
@@ -37,9 +39,9 @@ namespace JallaVel.BogMail_NET
 			return theInstance;
 		}
 
-		private void OnClick(object sender, EventArgs e)
+		private void OnClick(object sender, MouseEventArgs e)
 		{
-			if (Clickers != null)
+			if (e.Button == MouseButtons.Left && Clickers != null)
 				Clickers(this, e);
 		}
 
