@@ -11,13 +11,8 @@ namespace BogMail.Tests
 		public void ATopicOpensInTheBrowser()
 		{
 			// xdg-open hands the page to the command in BROWSER.
-			string dir = Path.Combine(Path.GetTempPath(), "bogmail-browser");
-			Directory.CreateDirectory(dir);
-			string opened = Path.Combine(dir, "opened");
-			File.Delete(opened);
-			File.WriteAllText(Path.Combine(dir, "browser"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
-			System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(dir, "browser")).WaitForExit();
-			Environment.SetEnvironmentVariable("BROWSER", Path.Combine(dir, "browser"));
+			string opened;
+			Environment.SetEnvironmentVariable("BROWSER", TestBed.ArgumentRecorder("bogmail-browser", out opened));
 
 			HelpHelper.Launch(null, "accounts.htm");
 			TestBed.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).Trim().EndsWith("/help/accounts.htm"));

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using JallaVel.BogMail_NET;
@@ -13,13 +12,8 @@ namespace BogMail.Tests
 		[Fact]
 		public void ReadMailStartsTheDefaultClientWithItsArguments()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "bogmail-mailer");
-			Directory.CreateDirectory(dir);
-			string started = Path.Combine(dir, "started");
-			File.Delete(started);
-			string mailer = Path.Combine(dir, "mailer");
-			File.WriteAllText(mailer, "#!/bin/sh\necho \"$@\" > " + started + "\n");
-			Process.Start("chmod", "+x " + mailer).WaitForExit();
+			string started;
+			string mailer = TestBed.ArgumentRecorder("bogmail-mailer", out started);
 
 			RegistryKey clients = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Clients\Mail");
 			clients.SetValue("", "TestMail");

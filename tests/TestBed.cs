@@ -64,6 +64,21 @@ namespace BogMail.Tests
 			return Field<System.Windows.Forms.NotifyIcon>(BogMailTray.GetInstance(), "notifyIcon").Text;
 		}
 
+		/// <summary>
+		/// A script in a temporary folder of its own that writes its arguments to the file record.
+		/// </summary>
+		public static string ArgumentRecorder(string folder, out string record)
+		{
+			string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), folder);
+			System.IO.Directory.CreateDirectory(dir);
+			record = System.IO.Path.Combine(dir, "record");
+			System.IO.File.Delete(record);
+			string script = System.IO.Path.Combine(dir, "script");
+			System.IO.File.WriteAllText(script, "#!/bin/sh\necho \"$@\" > " + record + "\n");
+			System.Diagnostics.Process.Start("chmod", "+x " + script).WaitForExit();
+			return script;
+		}
+
 		public static void WaitFor(Func<bool> condition)
 		{
 			for (int i = 0; i < 200 && !condition(); i++)
