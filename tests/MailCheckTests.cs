@@ -72,9 +72,8 @@ namespace BogMail.Tests
 		/// </summary>
 		private static void ClickIcon(MouseButtons button)
 		{
-			NotifyIcon icon = TestBed.Field<NotifyIcon>(BogMailTray.GetInstance(), "notifyIcon");
-			TestBed.Call(icon, "OnMouseClick", new MouseEventArgs(button, 1, 0, 0, 0));
-			TestBed.Call(icon, "OnClick", EventArgs.Empty);
+			TestBed.Call(TestBed.TrayIcon(), "OnMouseClick", new MouseEventArgs(button, 1, 0, 0, 0));
+			TestBed.Call(TestBed.TrayIcon(), "OnClick", EventArgs.Empty);
 		}
 
 		[Fact]

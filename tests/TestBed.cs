@@ -59,9 +59,14 @@ namespace BogMail.Tests
 			return type.GetMethod(name, Members).Invoke(target is Type ? null : target, args);
 		}
 
+		public static System.Windows.Forms.NotifyIcon TrayIcon()
+		{
+			return Field<System.Windows.Forms.NotifyIcon>(BogMailTray.GetInstance(), "notifyIcon");
+		}
+
 		public static string TrayText()
 		{
-			return Field<System.Windows.Forms.NotifyIcon>(BogMailTray.GetInstance(), "notifyIcon").Text;
+			return TrayIcon().Text;
 		}
 
 		/// <summary>
