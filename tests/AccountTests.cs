@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using JallaVel.BogMail_NET;
 using Microsoft.Win32;
@@ -40,6 +42,46 @@ namespace BogMail.Tests
 
 			read.Erase();
 			Assert.Empty(MailAccount.GetAccounts());
+		}
+
+		[Fact]
+		public void AnEditWhoseWriteFailsKeepsTheAccount()
+		{
+			TestBed.ResetRegistry();
+			TestBed.AddAccount("Work", 110, "bob", "b");
+			// A file where the key "Blocked" would go makes the write under that name fail.
+			string blocker = Environment.GetEnvironmentVariable("HOME") + "/.mono/registry/CurrentUser/software/dorvovan/bogmail/blocked";
+			File.WriteAllText(blocker, "");
+			AccountListDialog dialog = new AccountListDialog();
+			dialog.Show();
+			TestBed.Field<ListView>(dialog, "accountListView").Items[0].Selected = true;
+			// Rename to "Blocked" in the modal form, then dismiss the error box.
+			Timer timer = new Timer { Interval = 100 };
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+				{
+					if (form is AccountPropertiesForm)
+					{
+						TestBed.Field<TextBox>(form, "accountNameText").Text = "Blocked";
+						TestBed.Call(form, "OnOK", null, EventArgs.Empty);
+					}
+					else if (form != dialog && form.Modal)
+						form.Close();
+				}
+			};
+			timer.Start();
+			try
+			{
+				TestBed.Call(dialog, "editSelectedButton_Click", null, EventArgs.Empty);
+			}
+			finally
+			{
+				timer.Stop();
+				File.Delete(blocker);
+				dialog.Close();
+			}
+			Assert.Equal("Work", Assert.Single(MailAccount.GetAccounts()).AccountName);
 		}
 
 		[Fact]

@@ -358,11 +358,12 @@ namespace JallaVel.BogMail_NET
 				retry=false;
 				try
 				{
-					// The old entry is erased before the new one is written, so a rename leaves
-					// nothing under the old name. When the name is unchanged, the write recreates
-					// the same entry.
-					curAccount.Erase();
+					// The new entry is written before the old one is erased, so a failed write keeps
+					// the account. A rename leaves nothing under the old name; a name that differs
+					// only in case is the same registry key, which the write has just updated.
 					newAccount.Write();
+					if (String.Compare(newAccount.AccountName, curAccount.AccountName, true) != 0)
+						curAccount.Erase();
 				}
 				catch(Exception ex)
 				{

@@ -209,6 +209,7 @@ namespace JallaVel.BogMail_NET
 			RegistryKey key = Registry.CurrentUser.OpenSubKey(keyBase, true);
 			// Throws if the base key or the account subkey is absent.
 			key.DeleteSubKey(accountName, true);
+			key.Close();
 		}
 
 		public void Write()
@@ -234,8 +235,13 @@ namespace JallaVel.BogMail_NET
 		public static MailAccount GetOldAccount(string name)
 		{
 			RegistryKey key = Registry.CurrentUser.OpenSubKey(keyBase);
-			if (key == null || key.GetValue("Server") == null || key.GetValue("Username") == null || key.GetValue("Password") == null)
-				return null;			
+			if (key == null)
+				return null;
+			if (key.GetValue("Server") == null || key.GetValue("Username") == null || key.GetValue("Password") == null)
+			{
+				key.Close();
+				return null;
+			}
 			// This constructor also loads any per-account subkey of the same name, but the fields
 			// set below overwrite what it read.
 			MailAccount account = new MailAccount(name);
