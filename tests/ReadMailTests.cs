@@ -26,6 +26,13 @@ namespace BogMail.Tests
 			TestBed.Call(window, "OnReadMail", null, EventArgs.Empty);
 			TestBed.WaitFor(() => File.Exists(started)
 				&& File.ReadAllText(started).Trim() == "-mail " + Environment.GetEnvironmentVariable("HOME"));
+
+			// A command with no arguments starts too.
+			File.Delete(started);
+			clients.CreateSubKey(@"TestMail\shell\open\command").SetValue("", mailer);
+			typeof(MailApplication).GetField("theInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			TestBed.Call(window, "OnReadMail", null, EventArgs.Empty);
+			TestBed.WaitFor(() => File.Exists(started) && File.ReadAllText(started).Trim() == "");
 		}
 	}
 }

@@ -71,6 +71,7 @@ namespace JallaVel.BogMail_NET
 				return null;
 
 			string value = key.GetValue(null) as string;
+			key.Close();
 			if (value != null)
 				value = Environment.ExpandEnvironmentVariables(value);
 			return value;
@@ -81,9 +82,8 @@ namespace JallaVel.BogMail_NET
 			if (CommandLine == null)
 				return;
 			// Group 1 is the executable path, possibly quoted; group 6 is everything after the
-			// first run of spaces or tabs. A command with no arguments has no separator and does
-			// not match, so nothing starts.
-			string regParse = @"^(((""[^""]*"")|('[^']*')|([^' ""	]*))+)[ 	]+(.*)$";
+			// first run of spaces or tabs, empty for a command with no arguments.
+			string regParse = @"^(((""[^""]*"")|('[^']*')|([^' ""	]*))+)(?:[ 	]+(.*))?$";
 			Regex regex = new Regex(regParse);
 			Match match = regex.Match(CommandLine);
 			if (!match.Success)

@@ -142,6 +142,7 @@ namespace JallaVel.BogMail_NET
 			rk.SetValue("PerlLocation", this.PerlLocation);
 			rk.SetValue("SpamAssassin", this.SpamAssassinLocation);
 			rk.SetValue("UseSpeech", this.UseSpeech ? "1" : "0");
+			rk.Close();
 			this.OnPreferenceChange (this, null);
 		}
 
