@@ -1,7 +1,10 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.IO;
 using System.Net.Sockets;
+using System.Threading;
+using Timer = System.Windows.Forms.Timer;
 using System.Windows.Forms;
 using JallaVel.BogMail_NET;
 using Xunit;
@@ -36,9 +39,17 @@ namespace BogMail.Tests
 				TestBed.AddAccount("Work", peer.Port, "bob", "b");
 
 				HeaderDialog dialog = new HeaderDialog();
+				// The read thread changes the controls only through the dialog's own thread.
+				int dialogThread = Thread.CurrentThread.ManagedThreadId;
+				bool changedElsewhere = false;
+				TestBed.Field<Label>(dialog, "accountLabel").TextChanged += delegate
+				{
+					changedElsewhere |= Thread.CurrentThread.ManagedThreadId != dialogThread;
+				};
 				// Mono's ListView sorts only once it has a window.
 				dialog.Show();
 				WaitForMessages(dialog, 3);
+				Assert.False(changedElsewhere);
 				ListView headerList = List(dialog, "headerList");
 				// Sorted by date, oldest first; the date column again reverses it.
 				Assert.Equal(new[] { "first", "second", "third" }, headerList.Items.Cast<ListViewItem>().Select(i => i.Text));
@@ -60,7 +71,11 @@ namespace BogMail.Tests
 				MessageHeaders second = (MessageHeaders)headerList.Items[1].Tag;
 				TestBed.Call(dialog, "DeleteMailItems", "Home", new ArrayList { second.MessageId });
 				Assert.Equal(1, peer.Count("alice"));
+				// A refresh during a read waits for it: the list is filled once, not twice.
+				int sessions = peer.Sessions;
 				TestBed.Call(dialog, "OnRefreshList", null, EventArgs.Empty);
+				TestBed.Call(dialog, "OnRefreshList", null, EventArgs.Empty);
+				TestBed.WaitFor(() => peer.Sessions == sessions + 4);
 				WaitForMessages(dialog, 2);
 				Assert.Equal(new[] { "first", "third" }, headerList.Items.Cast<ListViewItem>().Select(i => i.Text));
 
@@ -109,16 +124,47 @@ namespace BogMail.Tests
 			}
 		}
 
+		[Fact]
+		public void AConnectionDroppedDuringTopEndsTheRead()
+		{
+			using (Pop3Peer peer = new Pop3Peer())
+			{
+				peer.AddUser("alice", "a");
+				peer.Deliver("alice", "cut");
+				peer.DropDuringTop = true;
+				TcpClient client = new TcpClient("127.0.0.1", peer.Port);
+				POP3Connection connection = new POP3Connection(client.GetStream(), "Home");
+				connection.VerifyConnection();
+				connection.SendLogin("alice", "a");
+				Exception error = null;
+				Thread read = new Thread(() => error = Record.Exception(() => connection.GetHeaders(1, 10))) { IsBackground = true };
+				read.Start();
+				Assert.True(read.Join(10000));
+				Assert.IsType<IOException>(error);
+			}
+		}
+
 		[Theory]
 		[InlineData("Tue, 8 Dec 2026 11:00:00 EST", 16)]
 		[InlineData("Tue, 8 Dec 2026 11:00:00 GMT", 11)]
 		[InlineData("8 Dec 2026 11:00:00 +0200 (CEST)", 9)]
 		[InlineData("Tue, 8 Dec 26 11:00:00 PDT", 18)]
-		public void DatesWithZoneNamesParseToUniversalTime(string date, int hour)
+		[InlineData("Tue, 8 Dec 2026 11:00:00 GMT", 11, "de-DE")]
+		public void DatesWithZoneNamesParseToUniversalTime(string date, int hour, string culture = null)
 		{
-			MessageHeaders mh = new MessageHeaders();
-			mh.SetValue("Date", date);
-			Assert.Equal(new DateTime(2026, 12, 8, hour, 0, 0), mh.GetDate());
+			System.Globalization.CultureInfo current = Thread.CurrentThread.CurrentCulture;
+			if (culture != null)
+				Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
+			try
+			{
+				MessageHeaders mh = new MessageHeaders();
+				mh.SetValue("Date", date);
+				Assert.Equal(new DateTime(2026, 12, 8, hour, 0, 0), mh.GetDate());
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = current;
+			}
 		}
 
 		[Fact]
@@ -149,6 +195,7 @@ namespace BogMail.Tests
 				peer.AddUser("alice", "a");
 				TestBed.AddAccount("Home", peer.Port, "alice", "a");
 				HeaderDialog dialog = new HeaderDialog();
+				TestBed.WaitFor(() => TestBed.Field<Label>(dialog, "accountLabel").Text == "Read 1 of 1 accounts");
 				MessageHeaders older = Message("b", "Mon, 7 Dec 2026 10:00:00 +0000", 100);
 				MessageHeaders newer = Message("a", "Tue, 8 Dec 2026 10:00:00 +0000", 100);
 				MessageHeaders sameDate = Message("c", "Tue, 8 Dec 2026 10:00:00 +0000", 100);

@@ -18,6 +18,12 @@ namespace BogMail.Tests
 		private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 		private readonly Dictionary<string, string> passwords = new Dictionary<string, string>();
 		private readonly Dictionary<string, List<string>> mailboxes = new Dictionary<string, List<string>>();
+		private int sessions;
+
+		/// <summary>
+		/// When set, the server closes the connection in the middle of its answer to TOP.
+		/// </summary>
+		public bool DropDuringTop { get; set; }
 
 		public Pop3Peer()
 		{
@@ -44,6 +50,14 @@ namespace BogMail.Tests
 			lock (this) return mailboxes[user].Count;
 		}
 
+		/// <summary>
+		/// How many sessions have ended.
+		/// </summary>
+		public int Sessions
+		{
+			get { lock (this) return sessions; }
+		}
+
 		public void Dispose()
 		{
 			listener.Stop();
@@ -61,6 +75,7 @@ namespace BogMail.Tests
 					try { Session(client.GetStream()); }
 					catch (IOException) { }
 				}
+				lock (this) sessions++;
 			}
 		}
 
@@ -108,6 +123,11 @@ namespace BogMail.Tests
 							int headerEnd = message.IndexOf("\r\n\r\n") + 4;
 							string[] body = message.Substring(headerEnd).Split(new[] { "\r\n" }, StringSplitOptions.None);
 							writer.WriteLine("+OK");
+							if (DropDuringTop)
+							{
+								writer.Write("From: sender@example.org\r\n");
+								return;
+							}
 							writer.Write(message.Substring(0, headerEnd));
 							foreach (string bodyLine in body.Take(Math.Min(int.Parse(words[2]), body.Length - 1)))
 								writer.WriteLine(bodyLine);

@@ -87,7 +87,11 @@ namespace BogMail.Tests
 		public static void WaitFor(Func<bool> condition)
 		{
 			for (int i = 0; i < 200 && !condition(); i++)
+			{
+				// The message list's read thread hands its changes of the controls to this thread.
+				System.Windows.Forms.Application.DoEvents();
 				Thread.Sleep(50);
+			}
 			Assert.True(condition());
 		}
 	}

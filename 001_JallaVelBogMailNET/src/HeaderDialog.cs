@@ -62,6 +62,7 @@ namespace JallaVel.BogMail_NET
 
 		private SortMode sortingMode = SortMode.DateSort;
 		private bool ascending = true;
+		private object readLock = new object();
 
 		private System.ComponentModel.Container components = null;
 
@@ -74,6 +75,9 @@ namespace JallaVel.BogMail_NET
 			// The sorter is set before the read starts. Sorting is Ascending, so every added row
 			// is placed through Compare rather than by item text.
 			this.headerList.ListViewItemSorter = this;
+			// The window is made here, on the dialog's own thread, so that the read thread can hand
+			// its changes of the controls to this thread.
+			this.CreateHandle();
 			this.StartReadHeaders();
 		}
 
@@ -482,7 +486,19 @@ namespace JallaVel.BogMail_NET
 
 		private void ReadHeaders() 
 		{
-			DoReadHeaders();
+			// One read at a time: a refresh or a delete during a read starts its own after it.
+			lock (this.readLock)
+				DoReadHeaders();
+		}
+
+		/// <summary>
+		/// DoReadHeaders runs on a worker thread, so each change of the controls is run on the
+		/// dialog's own thread; once the dialog's window is gone it is dropped.
+		/// </summary>
+		private void OnDialogThread(MethodInvoker change)
+		{
+			if (this.IsHandleCreated)
+				this.Invoke(change);
 		}
 
 		private void ClearMessages()
@@ -490,6 +506,7 @@ namespace JallaVel.BogMail_NET
 			this.headerList.Items.Clear();
 			this.messages = new Hashtable();
 			this.nextMessageId = 0;
+			SetTotalMessages(0);
 
 			foreach (ColumnHeader ch in this.headerList.Columns)
 			{
@@ -532,7 +549,7 @@ namespace JallaVel.BogMail_NET
 
 		private void DoReadHeaders() 
 		{
-			ClearMessages();
+			OnDialogThread(new MethodInvoker(ClearMessages));
 			MailAccount[] accounts = MailAccount.GetAccounts();
 			int messageCount = 0;
 
@@ -540,11 +557,11 @@ namespace JallaVel.BogMail_NET
 			// cleared.
 			if (accounts.Length <= 0)
 			{
-				MessageBox.Show(this, "No accounts defined", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				OnDialogThread(delegate { MessageBox.Show(this, "No accounts defined", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); });
 				return;
 			}
 
-			SetAccountProgress(0, accounts.Length, "Read");
+			OnDialogThread(delegate { SetAccountProgress(0, accounts.Length, "Read"); });
 
 			for (int acct = 0; acct < accounts.Length; acct++)
 			{
@@ -559,22 +576,22 @@ namespace JallaVel.BogMail_NET
 					POP3Connection.ResultType res = con.SendLogin(accounts[acct].UserName, accounts[acct].Password);
 					if (res != POP3Connection.ResultType.Success)
 					{
-						MessageBox.Show(String.Format("Login Failure on account {0}", accounts[acct].AccountName), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+						OnDialogThread(delegate { MessageBox.Show(String.Format("Login Failure on account {0}", accounts[acct].AccountName), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); });
 						// This skips the rest of the account; the finally block still closes the
-						// connection.
+						// connection and counts the account.
 						continue;
 					}
 
 					Hashtable messageList = con.GetMessageList();
 					if (messageList != null) 
 					{
-						SetHeaderProgress(0, messageList.Keys.Count, accounts[acct].AccountName, "Read");
+						OnDialogThread(delegate { SetHeaderProgress(0, messageList.Keys.Count, accounts[acct].AccountName, "Read"); });
 						IEnumerator e = messageList.Keys.GetEnumerator();
 						int msgIndex = 0;
 						while (e.MoveNext())
 						{
 							messageCount++;
-							SetTotalMessages(messageCount);
+							OnDialogThread(delegate { SetTotalMessages(messageCount); });
 							// The table maps server message number to size in bytes, so each key
 							// is also the argument for GetHeaders.
 							int messageId = (int) e.Current;
@@ -585,9 +602,9 @@ namespace JallaVel.BogMail_NET
 							mh.AccountName = accounts[acct].AccountName;
 							mh.MessageId = messageId;
 							mh.MessageSize = messageSize;
-							this.AddMessage(mh);
+							OnDialogThread(delegate { this.AddMessage(mh); });
 							msgIndex++;
-							SetHeaderProgress(msgIndex, messageList.Keys.Count, accounts[acct].AccountName, "Read");
+							OnDialogThread(delegate { SetHeaderProgress(msgIndex, messageList.Keys.Count, accounts[acct].AccountName, "Read"); });
 						}
 					}
 
@@ -595,7 +612,7 @@ namespace JallaVel.BogMail_NET
 				}
 				catch (Exception ex) 
 				{
-					MessageBox.Show(String.Format("Communications failure on account {0}:\n{1}", accounts[acct].AccountName, ex.Message), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					OnDialogThread(delegate { MessageBox.Show(String.Format("Communications failure on account {0}:\n{1}", accounts[acct].AccountName, ex.Message), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); });
 					ErrorLog.GetInstance().AddEntry(accounts[acct].AccountName, ex.Message);
 				}
 				finally 
@@ -604,9 +621,8 @@ namespace JallaVel.BogMail_NET
 					// threw, so one bad account does not leave a socket open for the next.
 					if (con != null)
 						con.Close();
+					OnDialogThread(delegate { SetAccountProgress(acct+1, accounts.Length, "Read"); });
 				}
-				
-				SetAccountProgress(acct+1, accounts.Length, "Read");
 			}
 		}
 
@@ -637,8 +653,10 @@ namespace JallaVel.BogMail_NET
 
 		private void StartReadHeaders()
 		{
-			ThreadStart ts = new ThreadStart(this.DoReadHeaders);
+			ThreadStart ts = new ThreadStart(this.ReadHeaders);
 			Thread t = new Thread(ts);
+			// A read that waits for the dialog's thread does not keep the program from ending.
+			t.IsBackground = true;
 			t.Start();
 		}
 
@@ -812,32 +830,37 @@ namespace JallaVel.BogMail_NET
 			}
 			Stream sock = acct.GetConnection();
 			POP3Connection con = new POP3Connection(sock, accountName);
-
-			con.VerifyConnection();
-
-			POP3Connection.ResultType res = con.SendLogin(acct.UserName, acct.Password);
-			if (res != POP3Connection.ResultType.Success)
+			try
 			{
-				MessageBox.Show(String.Format("Login Failure on account {0}", acct.AccountName), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-				return;
-			}
+				con.VerifyConnection();
 
-			int count = 0;
-			// Deleting stops at the first id the server rejects. The progress then shows how many
-			// deletes were accepted before that.
-			foreach (int id in ids)
-			{
-				res = con.SendDelete(id);
+				POP3Connection.ResultType res = con.SendLogin(acct.UserName, acct.Password);
 				if (res != POP3Connection.ResultType.Success)
-					break;
-				count++;
-				SetHeaderProgress(count, ids.Count, accountName, "Deleted");
-			}
+				{
+					MessageBox.Show(String.Format("Login Failure on account {0}", acct.AccountName), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					return;
+				}
 
-			// Under POP3, deletions marked in a session take effect on QUIT, so this must come
-			// after all SendDelete calls.
-			con.SendQuit();
-			con.Close();
+				int count = 0;
+				// Deleting stops at the first id the server rejects. The progress then shows how many
+				// deletes were accepted before that.
+				foreach (int id in ids)
+				{
+					res = con.SendDelete(id);
+					if (res != POP3Connection.ResultType.Success)
+						break;
+					count++;
+					SetHeaderProgress(count, ids.Count, accountName, "Deleted");
+				}
+
+				// Under POP3, deletions marked in a session take effect on QUIT, so this must come
+				// after all SendDelete calls.
+				con.SendQuit();
+			}
+			finally
+			{
+				con.Close();
+			}
 		}
 
 		private void OnDeleteMessages(object sender, System.EventArgs e)
@@ -971,6 +994,7 @@ namespace JallaVel.BogMail_NET
 			// PreviewWindow gets the stored headers, so no new server connection is opened here.
 			PreviewWindow pw = new PreviewWindow((MessageHeaders)this.headerList.SelectedItems[0].Tag);
 			pw.ShowDialog();
+			pw.Dispose();
 		}
 
 		private void OnHelp(object sender, System.EventArgs e)

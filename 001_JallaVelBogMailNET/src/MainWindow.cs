@@ -572,6 +572,11 @@ namespace JallaVel.BogMail_NET {
 			accounts.ShowDialog(this);
 		}
 		void OnErrorsChanged(int count) {
+			// Errors are also logged on the message list's read thread.
+			if(InvokeRequired) {
+				BeginInvoke(new ErrorLog.ErrorEvent(OnErrorsChanged), new object[] { count });
+				return;
+			}
 			if(count > 0) {
 				// Panel 2 is errorPanel; a count of zero clears it.
 				statusBar1.Panels[2].Text = String.Format("{0} Errors!!!", count);

@@ -188,7 +188,7 @@ namespace JallaVel.BogMail_NET
 				dt = DateTime.ParseExact (
 					dateString,
 					formats,
-					System.Globalization.CultureInfo.CurrentCulture,
+					System.Globalization.CultureInfo.InvariantCulture,
 					System.Globalization.DateTimeStyles.AllowWhiteSpaces |
 					System.Globalization.DateTimeStyles.AdjustToUniversal);
 			}

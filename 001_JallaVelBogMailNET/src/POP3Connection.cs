@@ -45,6 +45,10 @@ namespace JallaVel.BogMail_NET
 		private string ReadLine() 
 		{
 			string s = reader.ReadLine();
+			// A closed or dropped connection fails the command, where a null would keep the reply
+			// loops reading for ever.
+			if (s == null)
+				throw new IOException("The server closed the connection");
 			return s;
 		}
 
@@ -110,10 +114,8 @@ namespace JallaVel.BogMail_NET
 		public ResultType VerifyConnection() 
 		{
 			string line = ReadLine();
-			// The greeting is read so the next reply lines up with the next command; its result is
-			// not used.
-			ParseResultLine(line);
-			return ResultType.Success;
+			// The greeting is read so the next reply lines up with the next command.
+			return ParseResultLine(line);
 		}
 
 		public ResultType SendLogin(string username, string password) 
@@ -150,8 +152,7 @@ namespace JallaVel.BogMail_NET
 			while (true) 
 			{
 				line = ReadLine ();
-				// Blank lines are skipped; only a lone "." ends the listing. A null from a closed
-				// stream would loop here.
+				// Blank lines are skipped; only a lone "." ends the listing.
 				if (line == "")
 				{
 					continue;
