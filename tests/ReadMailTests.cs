@@ -19,7 +19,8 @@ namespace BogMail.Tests
 			clients.SetValue("", "TestMail");
 			clients.CreateSubKey(@"TestMail\shell\open\command").SetValue("", mailer + " -mail %HOME%");
 			// MailApplication reads the registry once, at its first use.
-			typeof(MailApplication).GetField("theInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			FieldInfo instance = typeof(MailApplication).GetField("theInstance", BindingFlags.Static | BindingFlags.NonPublic);
+			instance.SetValue(null, null);
 
 			TestBed.ResetRegistry();
 			MainWindow window = new MainWindow();
@@ -30,7 +31,7 @@ namespace BogMail.Tests
 			// A command with no arguments starts too.
 			File.Delete(started);
 			clients.CreateSubKey(@"TestMail\shell\open\command").SetValue("", mailer);
-			typeof(MailApplication).GetField("theInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			instance.SetValue(null, null);
 			TestBed.Call(window, "OnReadMail", null, EventArgs.Empty);
 			TestBed.WaitFor(() => File.Exists(started) && File.ReadAllText(started).Trim() == "");
 		}
