@@ -28,7 +28,7 @@ namespace BogMail.Tests
 		{
 			// The notifier's own build folder, beside this one.
 			string installDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/').Replace(
-				Path.Combine("tests", "bin"), Path.Combine("001_JallaVelBogMailNET", "bin")) + "/";
+				Path.Combine("tests", "bin"), Path.Combine("JallaVel.BogMail_NET", "bin")) + "/";
 			string desktopShortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "BogMail.lnk");
 			string startupShortcut = Environment.GetFolderPath(Environment.SpecialFolder.Startup) + "/BogMail.lnk";
 
