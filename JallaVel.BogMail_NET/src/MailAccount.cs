@@ -101,7 +101,7 @@ namespace JallaVel.BogMail_NET
 			// Passwords written by Write are byte arrays; a string value is taken as plain text as
 			// it stands.
 			if (objPass is byte[])
-				DecrpytPassword((byte[])objPass);
+				DecryptPassword((byte[])objPass);
 			else
 				passWord = (string)objPass;
 			// Any AccountType other than 0 or 1 leaves the field at its default, SimplePop3.
@@ -175,7 +175,7 @@ namespace JallaVel.BogMail_NET
 			return crypto;
 		}
 
-		public void DecrpytPassword(byte [] data)
+		public void DecryptPassword(byte [] data)
 		{
 			Encoding coder = Encoding.Unicode;
 

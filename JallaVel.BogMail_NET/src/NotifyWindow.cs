@@ -14,7 +14,7 @@ namespace JallaVel.BogMail_NET
 		private const int timerDuration = 50;
 		private System.Timers.Timer moveTimer;
 		private System.ComponentModel.Container components = null;
-		private int desitinationY = 0;
+		private int destinationY = 0;
 		private int startY = 0;
 		private int timerCount = 0;
 		private System.Timers.Timer hideTimer;
@@ -38,7 +38,7 @@ namespace JallaVel.BogMail_NET
 			// Starts just below the working area, 5 pixels in from the right edge, so it is hidden
 			// until the move timer raises it.
 			this.Location = new Point(s.Right - (Size.Width + 5), s.Bottom);
-			desitinationY = s.Bottom - Size.Height;
+			destinationY = s.Bottom - Size.Height;
 			startY = s.Bottom;
 			// Disable link when messages can not be shown.
 			disableLink();
@@ -66,7 +66,7 @@ namespace JallaVel.BogMail_NET
 
 			Rectangle s = Screen.GetWorkingArea(this);
 			this.Location = new Point(s.Right - (Size.Width + 5), s.Bottom);
-			desitinationY = s.Bottom - Size.Height;
+			destinationY = s.Bottom - Size.Height;
 			startY = s.Bottom;
 
 			if (false == showMessages)
@@ -200,16 +200,16 @@ namespace JallaVel.BogMail_NET
 
 		void OnShowEvent(object sender, System.Timers.ElapsedEventArgs e) 
 		{
-			// Each tick raises the window by at most 15 pixels until it reaches desitinationY; the
+			// Each tick raises the window by at most 15 pixels until it reaches destinationY; the
 			// 50 ticks count from the first tick, so the time it stays fully up is 50 ticks minus
 			// the ticks spent rising.
 			if (++timerCount < timerDuration) 
 			{
-				if (this.Location.Y > desitinationY) 
+				if (this.Location.Y > destinationY) 
 				{
 					this.Location = new Point(
 						this.Location.X, 
-						this.Location.Y - Math.Min(15, this.Location.Y - desitinationY));
+						this.Location.Y - Math.Min(15, this.Location.Y - destinationY));
 				}
 			} 
 			else 
