@@ -73,7 +73,7 @@ namespace BogMail.Tests
 			timer.Start();
 			try
 			{
-				TestBed.Call(dialog, "editSelectedButton_Click", null, EventArgs.Empty);
+				TestBed.Call(dialog, "OnEditSelected", null, EventArgs.Empty);
 			}
 			finally
 			{

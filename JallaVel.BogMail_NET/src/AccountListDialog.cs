@@ -22,8 +22,8 @@ namespace JallaVel.BogMail_NET
 		private System.Windows.Forms.MenuItem menuItem1;
 		private System.Windows.Forms.MenuItem menuItem2;
 		private System.Windows.Forms.MenuItem menuItem5;
-		private System.Windows.Forms.MenuItem deleteButton;
-		private System.Windows.Forms.MenuItem editSelectedButton;
+		private System.Windows.Forms.MenuItem deleteSelectedItem;
+		private System.Windows.Forms.MenuItem editSelectedItem;
 		private System.Windows.Forms.MenuItem migrateItem;
 		private System.Windows.Forms.MenuItem menuItem4;
 		private System.Windows.Forms.MenuItem menuItem6;
@@ -99,8 +99,8 @@ namespace JallaVel.BogMail_NET
 			this.menuItem4 = new System.Windows.Forms.MenuItem();
 			this.menuItem1 = new System.Windows.Forms.MenuItem();
 			this.menuItem2 = new System.Windows.Forms.MenuItem();
-			this.editSelectedButton = new System.Windows.Forms.MenuItem();
-			this.deleteButton = new System.Windows.Forms.MenuItem();
+			this.editSelectedItem = new System.Windows.Forms.MenuItem();
+			this.deleteSelectedItem = new System.Windows.Forms.MenuItem();
 			this.menuItem5 = new System.Windows.Forms.MenuItem();
 			this.migrateItem = new System.Windows.Forms.MenuItem();
 			this.menuItem3 = new System.Windows.Forms.MenuItem();
@@ -136,7 +136,7 @@ namespace JallaVel.BogMail_NET
 			this.accountListView.Sorting = System.Windows.Forms.SortOrder.Ascending;
 			this.accountListView.TabIndex = 0;
 			this.accountListView.View = System.Windows.Forms.View.Details;
-			this.accountListView.DoubleClick += new System.EventHandler(this.editSelectedButton_Click);
+			this.accountListView.DoubleClick += new System.EventHandler(this.OnEditSelected);
 			this.accountListView.SelectedIndexChanged += new System.EventHandler(this.SelectionChanged);
 			// 
 			// nameColumnHeader
@@ -177,7 +177,7 @@ namespace JallaVel.BogMail_NET
 			this.editItem.Index = 1;
 			this.editItem.Text = "&Edit Account...";
 			this.editItem.Visible = false;
-			this.editItem.Click += new System.EventHandler(this.editSelectedButton_Click);
+			this.editItem.Click += new System.EventHandler(this.OnEditSelected);
 			// 
 			// deleteItem
 			// 
@@ -212,8 +212,8 @@ namespace JallaVel.BogMail_NET
 			this.menuItem1.Index = 1;
 			this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					   this.menuItem2,
-																					   this.editSelectedButton,
-																					   this.deleteButton,
+																					   this.editSelectedItem,
+																					   this.deleteSelectedItem,
 																					   this.menuItem5,
 																					   this.migrateItem});
 			this.menuItem1.Text = "&Account";
@@ -225,20 +225,20 @@ namespace JallaVel.BogMail_NET
 			this.menuItem2.Text = "&Add New...";
 			this.menuItem2.Click += new System.EventHandler(this.OnAddAccount);
 			// 
-			// editSelectedButton
+			// editSelectedItem
 			// 
-			this.editSelectedButton.Enabled = false;
-			this.editSelectedButton.Index = 1;
-			this.editSelectedButton.Text = "&Edit Selected...";
-			this.editSelectedButton.Click += new System.EventHandler(this.editSelectedButton_Click);
+			this.editSelectedItem.Enabled = false;
+			this.editSelectedItem.Index = 1;
+			this.editSelectedItem.Text = "&Edit Selected...";
+			this.editSelectedItem.Click += new System.EventHandler(this.OnEditSelected);
 			// 
-			// deleteButton
+			// deleteSelectedItem
 			// 
-			this.deleteButton.Enabled = false;
-			this.deleteButton.Index = 2;
-			this.deleteButton.Shortcut = System.Windows.Forms.Shortcut.Del;
-			this.deleteButton.Text = "&Delete Selected...";
-			this.deleteButton.Click += new System.EventHandler(this.OnDeleteSelected);
+			this.deleteSelectedItem.Enabled = false;
+			this.deleteSelectedItem.Index = 2;
+			this.deleteSelectedItem.Shortcut = System.Windows.Forms.Shortcut.Del;
+			this.deleteSelectedItem.Text = "&Delete Selected...";
+			this.deleteSelectedItem.Click += new System.EventHandler(this.OnDeleteSelected);
 			// 
 			// menuItem5
 			// 
@@ -327,7 +327,7 @@ namespace JallaVel.BogMail_NET
 			return null;
 		}
 
-		private void editSelectedButton_Click(object sender, System.EventArgs e)
+		private void OnEditSelected(object sender, System.EventArgs e)
 		{
 			MailAccount curAccount=GetSelectedAccount();
 			if (curAccount == null) return;
@@ -378,8 +378,8 @@ namespace JallaVel.BogMail_NET
 
 		private void EnableSelectionOps(bool selected)
 		{
-			editSelectedButton.Enabled=selected;
-			deleteButton.Enabled=selected;
+			editSelectedItem.Enabled=selected;
+			deleteSelectedItem.Enabled=selected;
 			editItem.Visible=selected;
 			deleteItem.Visible=selected;
 		}
