@@ -578,17 +578,16 @@ namespace JallaVel.BogMail_NET {
 				return;
 			}
 			if(count > 0) {
-				// Panel 2 is errorPanel; a count of zero clears it.
-				statusBar1.Panels[2].Text = String.Format("{0} Errors!!!", count);
+				errorPanel.Text = String.Format("{0} Errors!!!", count);
 			} else {
-				statusBar1.Panels[2].Text = "";
+				errorPanel.Text = "";
 			}
 		}
 		private void CheckMailNow(object sender, System.EventArgs e) {
 			CheckMail();
 		}
 		private void CheckMail() {
-			statusBar1.Panels[0].Text = "Checking mail";
+			operationalState.Text = "Checking mail";
 			// The timer is stopped during a poll so a slow server doesn't let the next Elapsed
 			// begin before this check finishes, and it starts again afterwards for a full
 			// interval.
@@ -597,7 +596,7 @@ namespace JallaVel.BogMail_NET {
 			DoCheckMail();
 
 			checkMailTimer.Start();
-			statusBar1.Panels[0].Text = "Ready";
+			operationalState.Text = "Ready";
 		}
 		private void DoCheckMail() {
 			MailAccount[] accounts = MailAccount.GetAccounts();
@@ -663,7 +662,7 @@ namespace JallaVel.BogMail_NET {
 			CheckMail();
 		}
 		private void OnListMessages(object sender, System.EventArgs e) {
-			statusBar1.Panels[0].Text = "Listing Messages";
+			operationalState.Text = "Listing Messages";
 			// The timer is paused while the modal header dialog is open and resumed when it
 			// closes.
 			this.checkMailTimer.Stop();
@@ -672,7 +671,7 @@ namespace JallaVel.BogMail_NET {
 			dlog.ShowDialog(this);
 			
 			this.checkMailTimer.Start();
-			statusBar1.Panels[0].Text = "Ready";
+			operationalState.Text = "Ready";
 		}
 		private void DoListMessages() {}
 		private void OnPreferencesChanged(Object sender, EventArgs e) {
