@@ -419,7 +419,7 @@ namespace JallaVel.BogMail_NET
 		{
 			/** Get the old account */
 			MailAccount acct=MailAccount.GetOldAccount("Old BogMail Account");
-			if (acct==(MailAccount)null)
+			if (acct==null)
 			{
 				MessageBox.Show(this,"No old account information to migrate","Migration Failed",MessageBoxButtons.OK,
 					MessageBoxIcon.Information);

@@ -653,8 +653,7 @@ namespace JallaVel.BogMail_NET
 
 		private void StartReadHeaders()
 		{
-			ThreadStart ts = new ThreadStart(this.ReadHeaders);
-			Thread t = new Thread(ts);
+			Thread t = new Thread(new ThreadStart(this.ReadHeaders));
 			// A read that waits for the dialog's thread does not keep the program from ending.
 			t.IsBackground = true;
 			t.Start();

@@ -203,8 +203,7 @@ namespace JallaVel.BogMail_NET
 					break;
 				}
 			}
-			SpamAssassin ss = new SpamAssassin ();
-			string retValue = ss.FilterString(sb.ToString());
+			string retValue = new SpamAssassin().FilterString(sb.ToString());
 			Regex r = new Regex(HeaderFieldRegex);
 			char[] trimChars = new char[2]{'\t', ' '};
 			string key = "";

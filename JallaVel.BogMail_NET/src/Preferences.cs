@@ -153,20 +153,13 @@ namespace JallaVel.BogMail_NET
 			// With no key yet, the field defaults stay in place.
 			if (null == rk)
 				return;
-			object o;
-			o = rk.GetValue("Interval", this.interval);
 			// Going through the property setters keeps the range checks for stored values.
-			this.CheckInterval = Convert.ToInt32(o);
-			o = rk.GetValue("PreviewLines", this.previewLines);
-			this.PreviewLines = Convert.ToInt32(o);
-			o = rk.GetValue("EnableSpamAssassin", 0);
-			this.UseSpamAssassin = Convert.ToInt32(o) != 0;
-			string s = rk.GetValue("PerlLocation", "") as string;
-			this.PerlLocation = s;
-			s = rk.GetValue("SpamAssassin", "") as string;
-			this.SpamAssassinLocation = s;
-			o = rk.GetValue("UseSpeech", 0);
-			this.UseSpeech = Convert.ToInt32(o) != 0;
+			this.CheckInterval = Convert.ToInt32(rk.GetValue("Interval", this.interval));
+			this.PreviewLines = Convert.ToInt32(rk.GetValue("PreviewLines", this.previewLines));
+			this.UseSpamAssassin = Convert.ToInt32(rk.GetValue("EnableSpamAssassin", 0)) != 0;
+			this.PerlLocation = rk.GetValue("PerlLocation", "") as string;
+			this.SpamAssassinLocation = rk.GetValue("SpamAssassin", "") as string;
+			this.UseSpeech = Convert.ToInt32(rk.GetValue("UseSpeech", 0)) != 0;
 			rk.Close();
 		}
 	}
